@@ -66,9 +66,13 @@ public class DebugOverlayTests
     {
         using (Session session = new Session())
         {
-            string sOut = session.Run(sCharts + "type Channel -3\nframes 1\ntype Channel abc\nframes 1\nshow");
+            string sOut = session.Run(sCharts + "type Channel -3\nframes 1\nshow");
             Assert.Contains("joints: 0 shown", sOut);
             Assert.DoesNotContain("text Contact0", sOut);
+            // Channel 0's device would show its own chair height.
+            sOut = session.Run("device 0 status 21\ndevice 0 chair 0.9\ntype Channel -1\ntype Channel abc\nframes 1\nshow");
+            Assert.Contains("joints: 35 shown", sOut);
+            Assert.Contains("Chair Height : 0.450000", sOut);
         }
     }
 

@@ -30,6 +30,7 @@ public class GlovesTests
             Host.SendOsc(39540, "/VMC/Ext/Bone/Pos", "LeftIndexProximal", 0, 0, 0, 0, 0, 1, 0);
             string sOut = session.Run("frames 2\nfinger LeftIndexProximal");
             Assert.Contains("gloves (0.0000, 0.0000, 0.0000, 1.0000) device (0.0000, 0.0000, 0.0000, 1.0000)", sOut);
+            Assert.DoesNotContain("Exception", sOut);
         }
     }
 

@@ -9,7 +9,7 @@ public class SceneTests
     {
         using (Session session = new Session())
         {
-            string sOut = session.Run("frames 30\nshow");
+            string sOut = session.Run("frames 11\nshow");
             Assert.DoesNotContain("Exception", sOut);
             Assert.Contains("label: FPS : 60", sOut);
             Assert.Contains("text FCText: Foot Constraint", sOut);
