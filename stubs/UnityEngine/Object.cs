@@ -197,7 +197,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get; private set; }
-        public int childCount { get { return children.Count; } }
 
         public Quaternion rotation
         {
