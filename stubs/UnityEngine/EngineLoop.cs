@@ -13,7 +13,7 @@ namespace UnityEngine
         // Scripts in the order the scene created them.
         internal static List<MonoBehaviour> lstBehaviours = new List<MonoBehaviour>();
         internal static List<KeyValuePair<MonoBehaviour, IEnumerator>> lstCoroutines = new List<KeyValuePair<MonoBehaviour, IEnumerator>>();
-        private static Dictionary<string, MethodInfo> messageTable = new Dictionary<string, MethodInfo>();
+        private static Dictionary<(Type, string), MethodInfo> messageTable = new Dictionary<(Type, string), MethodInfo>();
         private static bool bLoaded = false;
 
         /// <summary>
@@ -98,12 +98,12 @@ namespace UnityEngine
         /// </summary>
         internal static void Send(MonoBehaviour mb, string sMessage)
         {
-            string sKey = mb.GetType().FullName + "." + sMessage;
+            (Type, string) key = (mb.GetType(), sMessage);
             MethodInfo method;
-            if (!messageTable.TryGetValue(sKey, out method))
+            if (!messageTable.TryGetValue(key, out method))
             {
                 method = mb.GetType().GetMethod(sMessage, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                messageTable[sKey] = method;
+                messageTable[key] = method;
             }
             if (method == null) return;
             try
