@@ -684,7 +684,7 @@ public class MOXIDebugInformation : MonoBehaviour
     {
         int moptionCount = textInfoDropdown.options.Count;
         moptionCount = (int)eDebugTextInfo.NUMBER_TYPE;
-        if (iValue < 0 || iValue >= moptionCount - 1)
+        if (iValue < 0 || iValue >= moptionCount)
         {
             ShowContactInfo(false);
             return;

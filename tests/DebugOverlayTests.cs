@@ -88,7 +88,7 @@ public class DebugOverlayTests
     }
 
     [Fact]
-    public void TheLastDeviceOptionHidesTheChartAndDisableHidesTheContactRows()
+    public void TheLastDeviceOptionHidesTheChartAndDisableHidesTheContactRowsAndContactInfoShowsThem()
     {
         using (Session session = new Session())
         {
@@ -96,6 +96,8 @@ public class DebugOverlayTests
             Assert.DoesNotContain("line Chart1Z", sOut);
             Assert.Contains("line Chart2Z", sOut);
             Assert.DoesNotContain("text Contact0", sOut);
+            sOut = session.Run("select TextInfo 0\nshow");
+            Assert.Contains("text Contact0", sOut);
         }
     }
 }
