@@ -303,7 +303,7 @@ public class MOXIDebugInformation : MonoBehaviour
             UGUILine chartY = chartGp.dataChartY;
             UGUILine chartZ = chartGp.dataChartZ;
 
-            eDeviceID eDeviceID = chartGp.currentDeviceID;
+            eDeviceID eCurrDeviceID = chartGp.currentDeviceID;
             eDebugChartData eChartType = chartGp.currentChartType;
             float dataScale = dataChartGPs[iT].dataScale;
 
@@ -319,7 +319,7 @@ public class MOXIDebugInformation : MonoBehaviour
             {
                 dataChartGPs[iT].ShowHoverInfo(true, true, true, true);
 
-                dataDevice = debugFrameA[curFrameIndex].debugDevice[eDeviceID];
+                dataDevice = debugFrameA[curFrameIndex].debugDevice[eCurrDeviceID];
                 dataChartGPs[iT].UpdateHoverTextX("X:", dataDevice.rawData[0]);
                 dataChartGPs[iT].UpdateHoverTextY("Y:", dataDevice.rawData[1]);
                 dataChartGPs[iT].UpdateHoverTextZ("Z:", dataDevice.rawData[2]);
@@ -329,7 +329,7 @@ public class MOXIDebugInformation : MonoBehaviour
             {
                 dataChartGPs[iT].ShowHoverInfo(true, true, true, true);
 
-                dataDevice = debugFrameA[curFrameIndex].debugDevice[eDeviceID];
+                dataDevice = debugFrameA[curFrameIndex].debugDevice[eCurrDeviceID];
                 dataChartGPs[iT].UpdateHoverTextX("X:", dataDevice.rawData[3]);
                 dataChartGPs[iT].UpdateHoverTextY("Y:", dataDevice.rawData[4]);
                 dataChartGPs[iT].UpdateHoverTextZ("Z:", dataDevice.rawData[5]);
@@ -338,7 +338,7 @@ public class MOXIDebugInformation : MonoBehaviour
             {
                 dataChartGPs[iT].ShowHoverInfo(true, true, false, false);
 
-                dataDevice = debugFrameA[curFrameIndex].debugDevice[eDeviceID];
+                dataDevice = debugFrameA[curFrameIndex].debugDevice[eCurrDeviceID];
                 dataChartGPs[iT].UpdateHoverTextX("", dataDevice.accelLen);
             }
             else
@@ -346,7 +346,7 @@ public class MOXIDebugInformation : MonoBehaviour
             {
                 dataChartGPs[iT].ShowHoverInfo(true, true, true, true);
 
-                dataDevice = debugFrameA[curFrameIndex].debugDevice[eDeviceID];
+                dataDevice = debugFrameA[curFrameIndex].debugDevice[eCurrDeviceID];
                 dataChartGPs[iT].UpdateHoverTextX("X:", dataDevice.otherData[101]);
                 dataChartGPs[iT].UpdateHoverTextY("Y:", dataDevice.otherData[102]);
                 dataChartGPs[iT].UpdateHoverTextZ("Z:", dataDevice.otherData[103]);
@@ -355,11 +355,11 @@ public class MOXIDebugInformation : MonoBehaviour
 
 
             // Devices with no history buffer are never drawn.
-            if (debugFrameA[0].debugDevice.ContainsKey(eDeviceID))
+            if (debugFrameA[0].debugDevice.ContainsKey(eCurrDeviceID))
             {
                 // Every device other than the hip, the HMD included, is normalised by the foot
                 // zero level. Only ACCEL_LEN applies this factor.
-                if (eDeviceID == eDeviceID.Hip_Accel)
+                if (eCurrDeviceID == eDeviceID.Hip_Accel)
                 {
                     invValue = invHip;
                 }
@@ -371,7 +371,7 @@ public class MOXIDebugInformation : MonoBehaviour
                 // The lines are rebuilt only when new data arrived or when the device, chart type
                 // or scale changed since the last drawing. Otherwise the previous vertices are
                 // kept.
-                if (bDataUpdated || (lastSetting.eLastDebugDevice != eDeviceID) || (lastSetting.eLastDebugChart != eChartType) || (lastSetting.fLastDataScale != dataScale))
+                if (bDataUpdated || (lastSetting.eLastDebugDevice != eCurrDeviceID) || (lastSetting.eLastDebugChart != eChartType) || (lastSetting.fLastDataScale != dataScale))
                 {
                     // The point count is capped by both the line's capacity and the history
                     // length, so neither points[] nor debugFrameA is indexed past its end.
@@ -392,7 +392,7 @@ public class MOXIDebugInformation : MonoBehaviour
                         }
                         for (i = 0; i < maxPoint; i++)
                         {
-                            dataDevice = debugFrameA[i].debugDevice[eDeviceID];
+                            dataDevice = debugFrameA[i].debugDevice[eCurrDeviceID];
                             // Newest samples sit at x = 0 and older ones extend to the left. For
                             // example, with xDelta 2, sample 10 is drawn at x = -20.
                             float thex = -xDelta * i;
@@ -420,7 +420,7 @@ public class MOXIDebugInformation : MonoBehaviour
                         }
                         for (i = 0; i < maxPoint; i++)
                         {
-                            dataDevice = debugFrameA[i].debugDevice[eDeviceID];
+                            dataDevice = debugFrameA[i].debugDevice[eCurrDeviceID];
                             float thex = -xDelta * i;
                             chartX.points[i].x = thex;
                             chartX.points[i].y = dataDevice.rawData[3] * dataScale;
@@ -447,7 +447,7 @@ public class MOXIDebugInformation : MonoBehaviour
                         }
                         for (i = 0; i < maxPoint; i++)
                         {
-                            dataDevice = debugFrameA[i].debugDevice[eDeviceID];
+                            dataDevice = debugFrameA[i].debugDevice[eCurrDeviceID];
                             float thex = -xDelta * i;
                             chartZ.pointColors[i] = dataDevice.gaitTypeColor;
                             chartZ.points[i].x = thex;
@@ -467,7 +467,7 @@ public class MOXIDebugInformation : MonoBehaviour
                         }
                         for (i = 0; i < maxPoint; i++)
                         {
-                            dataDevice = debugFrameA[i].debugDevice[eDeviceID];
+                            dataDevice = debugFrameA[i].debugDevice[eCurrDeviceID];
                             float thex = -xDelta * i;
                             chartX.points[i].x = thex;
                             chartX.points[i].y = dataDevice.otherData[101] * dataScale;
@@ -484,7 +484,7 @@ public class MOXIDebugInformation : MonoBehaviour
                     }
 
                     lastSetting.eLastDebugChart = eChartType;
-                    lastSetting.eLastDebugDevice = eDeviceID;
+                    lastSetting.eLastDebugDevice = eCurrDeviceID;
                     lastSetting.fLastDataScale = dataScale;
                 }
             }
@@ -620,9 +620,9 @@ public class MOXIDebugInformation : MonoBehaviour
         }
         
         List<TMP_Dropdown.OptionData> options = chartGp.dataOptions.options;
-        int moptionCount = options.Count;
+        int optionCount = options.Count;
 
-        if (iValue < 0 || iValue >= moptionCount)
+        if (iValue < 0 || iValue >= optionCount)
         {
             return;
         }
@@ -647,13 +647,12 @@ public class MOXIDebugInformation : MonoBehaviour
             return;
         }
 
-        GameObject root = chartGp.dataChart.transform.parent.gameObject;
         List<TMP_Dropdown.OptionData> options = chartGp.deviceOptions.options;
-        int moptionCount = options.Count;
+        int optionCount = options.Count;
 
         // The last device option counts as "off": selecting it hides the chart. The initial
         // selection is that last option, so charts start hidden.
-        if (iValue < 0 || iValue >= moptionCount - 1)
+        if (iValue < 0 || iValue >= optionCount - 1)
         {
             ShowChartInGroup(chartGp, false);
             return;
@@ -672,19 +671,18 @@ public class MOXIDebugInformation : MonoBehaviour
 
     public void OnChannelInputEndEdit(string str)
     {
-        int t = -1;
+        int iChannel = -1;
         // Input that does not parse leaves the current channel unchanged.
-        if (int.TryParse(str, out t))
+        if (int.TryParse(str, out iChannel))
         {
-            debugChannelID = t;
+            debugChannelID = iChannel;
         }
     }
 
     public void OnTextInfoDropdownChanged(int iValue)
     {
-        int moptionCount = textInfoDropdown.options.Count;
-        moptionCount = (int)eDebugTextInfo.NUMBER_TYPE;
-        if (iValue < 0 || iValue >= moptionCount)
+        int optionCount = (int)eDebugTextInfo.NUMBER_TYPE;
+        if (iValue < 0 || iValue >= optionCount)
         {
             ShowContactInfo(false);
             return;
@@ -695,32 +693,32 @@ public class MOXIDebugInformation : MonoBehaviour
 
     public void UpdateDebugData(uint mxID)
     {
-        int tArrayItem = maxDebugFrame - 1;
+        int iLastIndex = maxDebugFrame - 1;
 
         // The oldest slot is reused for the incoming frame instead of allocating a new one. It is
         // parked in a local while the array shifts, then stored at index 0.
-        CDebugFrameData dd = debugFrameA[tArrayItem];
-        debugFrameA[tArrayItem] = null;
+        CDebugFrameData frameData = debugFrameA[iLastIndex];
+        debugFrameA[iLastIndex] = null;
 
-        int ddd = (int)eDeviceID.Hip_Accel;
-        CDebugData dataDevice = dd.debugDevice[eDeviceID.Hip_Accel];
-        MOXI.MOXICFunction.MxCGetDeviceRawData(mxID, ddd, dataDevice.quat, dataDevice.rawData, null, true);
+        int iDeviceID = (int)eDeviceID.Hip_Accel;
+        CDebugData dataDevice = frameData.debugDevice[eDeviceID.Hip_Accel];
+        MOXI.MOXICFunction.MxCGetDeviceRawData(mxID, iDeviceID, dataDevice.quat, dataDevice.rawData, null, true);
         // Magnitude of the acceleration vector in rawData[0..2]. For example, (3, 4, 0) gives 5.
         dataDevice.accelLen = Mathf.Sqrt(dataDevice.rawData[0] * dataDevice.rawData[0] + dataDevice.rawData[1] * dataDevice.rawData[1] + dataDevice.rawData[2] * dataDevice.rawData[2]);
         dataDevice.gaitTypeColor = Color.white;
 
-        ddd = (int)eDeviceID.LFoot_Accel;
-        dataDevice = dd.debugDevice[eDeviceID.LFoot_Accel];
-        MOXI.MOXICFunction.MxCGetDeviceRawData(mxID, ddd, dataDevice.quat, dataDevice.rawData, null, true);
+        iDeviceID = (int)eDeviceID.LFoot_Accel;
+        dataDevice = frameData.debugDevice[eDeviceID.LFoot_Accel];
+        MOXI.MOXICFunction.MxCGetDeviceRawData(mxID, iDeviceID, dataDevice.quat, dataDevice.rawData, null, true);
         dataDevice.accelLen = Mathf.Sqrt(dataDevice.rawData[0] * dataDevice.rawData[0] + dataDevice.rawData[1] * dataDevice.rawData[1] + dataDevice.rawData[2] * dataDevice.rawData[2]);
         // The gait state picks the point colour used by the ACCEL_LEN chart: red for swing, yellow
         // for possible stand, and white for anything else.
-        int ddda = MOXI.MOXICFunction.MxCGetGait(mxID, ddd);
-        if (ddda == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_SWING)
+        int iGaitType = MOXI.MOXICFunction.MxCGetGait(mxID, iDeviceID);
+        if (iGaitType == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_SWING)
         {
             dataDevice.gaitTypeColor = Color.red;
         }
-        else if (ddda == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_POSSIBLE_STAND)
+        else if (iGaitType == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_POSSIBLE_STAND)
         {
             dataDevice.gaitTypeColor = Color.yellow;
         }
@@ -729,16 +727,16 @@ public class MOXIDebugInformation : MonoBehaviour
             dataDevice.gaitTypeColor = Color.white;
         }
 
-        ddd = (int)eDeviceID.RFoot_Accel;
-        dataDevice = dd.debugDevice[eDeviceID.RFoot_Accel];
-        MOXI.MOXICFunction.MxCGetDeviceRawData(mxID, ddd, dataDevice.quat, dataDevice.rawData, null, true);
+        iDeviceID = (int)eDeviceID.RFoot_Accel;
+        dataDevice = frameData.debugDevice[eDeviceID.RFoot_Accel];
+        MOXI.MOXICFunction.MxCGetDeviceRawData(mxID, iDeviceID, dataDevice.quat, dataDevice.rawData, null, true);
         dataDevice.accelLen = Mathf.Sqrt(dataDevice.rawData[0] * dataDevice.rawData[0] + dataDevice.rawData[1] * dataDevice.rawData[1] + dataDevice.rawData[2] * dataDevice.rawData[2]);
-        ddda = MOXI.MOXICFunction.MxCGetGait(mxID, ddd);
-        if (ddda == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_SWING)
+        iGaitType = MOXI.MOXICFunction.MxCGetGait(mxID, iDeviceID);
+        if (iGaitType == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_SWING)
         {
             dataDevice.gaitTypeColor = Color.red;
         }
-        else if (ddda == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_POSSIBLE_STAND)
+        else if (iGaitType == (int)MOXI.eGaitType.MOXI_GAIT_TYPE_POSSIBLE_STAND)
         {
             dataDevice.gaitTypeColor = Color.yellow;
         }
@@ -756,7 +754,7 @@ public class MOXIDebugInformation : MonoBehaviour
         // and target like a move, so slot 0 ends up free for the newest frame. Index 0 is always
         // the newest frame and higher indexes are older.
         System.Array.Copy(debugFrameA, 0, debugFrameA, 1, maxDebugFrame - 1);
-        debugFrameA[0] = dd;
+        debugFrameA[0] = frameData;
     }
 
     void LateUpdate()
@@ -924,23 +922,23 @@ public class MOXIDebugInformation : MonoBehaviour
         }
 
         // If the first bone is not ready, the whole skeleton is skipped for this frame.
-        var c = mxBoneData[0];
-        if (c.iBone < 0 || c.trBone == null)
+        var oFirstBone = mxBoneData[0];
+        if (oFirstBone.iBone < 0 || oFirstBone.trBone == null)
         {
             return;
         }
         for (int i = 0; i < bonesCount; ++i)
         {
-            var cc = mxBoneData[i];
+            var oBone = mxBoneData[i];
             // A single broken entry is logged and skipped. The loop index stays aligned with the
             // pool, so the remaining bones keep their own objects.
-            if (cc.iBone < 0 || cc.trBone == null)
+            if (oBone.iBone < 0 || oBone.trBone == null)
             {
                 Debug.LogWarning("something wrong in mxBonesData " + (i));
                 continue;
             }
-            Transform lastBone = cc.trBone.parent;
-            float tradius = MOXI.MOXICFunction.MxCGetJointRadius(_mxCtrl.GetMoxiID(), cc.iBone);
+            Transform lastBone = oBone.trBone.parent;
+            float tradius = MOXI.MOXICFunction.MxCGetJointRadius(_mxCtrl.GetMoxiID(), oBone.iBone);
 
             // create gameobject if not exist          
             if (i >= boneObjects.Count)
@@ -956,25 +954,25 @@ public class MOXIDebugInformation : MonoBehaviour
                 boneObj.SetActive(false);
             }
             // update bone for different color
-            Color cd;
-            if (cc.iBone > -1 && currentContactA.Contains((int)cc.iBone))
+            Color jointColor;
+            if (oBone.iBone > -1 && currentContactA.Contains((int)oBone.iBone))
             {
-                cd = Color.yellow;
+                jointColor = Color.yellow;
             }
             else
             {
-                cd = new Color(0.0f, 1.0f, 0.0f, 1.0f);// Color.green;
+                jointColor = new Color(0.0f, 1.0f, 0.0f, 1.0f);// Color.green;
             }
 
             // update joints           
-            boneObjects[i].boneJointRenderer.transform.position = cc.trBone.position;
+            boneObjects[i].boneJointRenderer.transform.position = oBone.trBone.position;
             // Joints with no positive radius are shrunk to near zero and shown grey.
             if (tradius > 0.0f)
             {
                 // The radius is doubled because the scale is the diameter. For example, a radius
                 // of 0.05 gives a scale of 0.1.
                 boneObjects[i].boneJointRenderer.transform.localScale = Vector3.one * tradius * 2.0f;
-                boneObjects[i].boneJointRenderer.material.color = cd;
+                boneObjects[i].boneJointRenderer.material.color = jointColor;
                 boneObjects[i].radius = tradius;
             }
             else
@@ -992,7 +990,7 @@ public class MOXIDebugInformation : MonoBehaviour
                 GameObject boneObj = boneObjects[i].boneRenderer.gameObject;
                 if (lastBone != null)
                 {
-                    Vector3 subVec = lastBone.position - cc.trBone.position;
+                    Vector3 subVec = lastBone.position - oBone.trBone.position;
                     float length = subVec.magnitude;
                     // Zero-length segments are left untouched, because a forward direction cannot
                     // be set from a zero vector.
@@ -1003,8 +1001,8 @@ public class MOXIDebugInformation : MonoBehaviour
                         // and a 0.5 bone gets 0.03.
                         width = length * 0.1f;
                         width = width > 0.03f ? 0.03f : width;
-                        boneObj.transform.forward = lastBone.position - cc.trBone.position;
-                        boneObj.transform.position = (lastBone.position + cc.trBone.position) * 0.5f;
+                        boneObj.transform.forward = lastBone.position - oBone.trBone.position;
+                        boneObj.transform.position = (lastBone.position + oBone.trBone.position) * 0.5f;
                         boneObj.transform.localScale = new Vector3(width, width, length);
                     }
                 }
