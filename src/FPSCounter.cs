@@ -16,7 +16,7 @@ public class FPSCounter : MonoBehaviour
     private GUIStyle sStyle = GUIStyle.none;
     
 
-    private float fDeltaTime2;
+    private float fThreadFPSTime;
 
     private float fDeltaTime;
     private float fAverageTime;
@@ -48,13 +48,13 @@ public class FPSCounter : MonoBehaviour
             sFPS = "FPS : " + fps.ToString();
         }
 
-        fDeltaTime2 += Time.deltaTime;
+        fThreadFPSTime += Time.deltaTime;
         // The check is at 0.5 s but a full second is subtracted, so the accumulator drops to about
         // -0.5 and the next poll comes roughly one second later.
-        if (fDeltaTime2 >= 0.5f)
+        if (fThreadFPSTime >= 0.5f)
         {
             iFPS = MOXIManager.Instance().GetAcquringFPS();
-            fDeltaTime2 -= 1.0f;
+            fThreadFPSTime -= 1.0f;
         }
     }
 

@@ -65,7 +65,7 @@ public class MOXIGlovesController : MonoBehaviour
     private Quaternion leftInitRotation;
     private Quaternion rightInitRotation;
 
-    private bool isAvatarVaild = false;
+    private bool isAvatarValid = false;
     void Start()
     {
         if (mxController == null)
@@ -139,7 +139,7 @@ public class MOXIGlovesController : MonoBehaviour
 
     public void Setup()
     {
-        isAvatarVaild = false;
+        isAvatarValid = false;
         // Gloves off or no controller: this component and the server are both disabled, and the
         // avatar stays marked invalid.
         if(mxController == null || mxController.mxBeUseGloves == false)
@@ -163,7 +163,7 @@ public class MOXIGlovesController : MonoBehaviour
         {
             cDeviceBone oLeftDevice = mxController.FindDeviceBone(eDeviceID.LWRIST);
             cDeviceBone oRightDevice = mxController.FindDeviceBone(eDeviceID.RWRIST);
-            // Without both wrist devices, Setup leaves isAvatarVaild false, so BeforeLateUpdate
+            // Without both wrist devices, Setup leaves isAvatarValid false, so BeforeLateUpdate
             // does nothing.
             if (oLeftDevice == null || oRightDevice == null) return;
             leftInitRotation = oLeftDevice.bone.rotation;
@@ -189,20 +189,20 @@ public class MOXIGlovesController : MonoBehaviour
             }
         }
 
-        isAvatarVaild = true;
+        isAvatarValid = true;
 
         return;
     }
 
     private List<Transform> GetAllChild(Transform parent)
     {
-        List<Transform> trams = new List<Transform>();
+        List<Transform> lstChildren = new List<Transform>();
         foreach (Transform child in parent)
         {
-            trams.Add(child);
-            trams.AddRange(GetAllChild(child));
+            lstChildren.Add(child);
+            lstChildren.AddRange(GetAllChild(child));
         }
-        return trams;
+        return lstChildren;
     }
 
     void OnDataReceived(Message message)
@@ -322,7 +322,7 @@ public class MOXIGlovesController : MonoBehaviour
     void BeforeLateUpdate()
     {
         // Avatar setup check
-        if (isAvatarVaild == false) return;
+        if (isAvatarValid == false) return;
 
         if(mxController == null || mxController.mxBeUseGloves == false) return;
 
