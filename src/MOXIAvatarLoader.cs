@@ -30,7 +30,7 @@ public class MOXIAvatarLoader : IOAssetLoader
         HaltTask = haltTask;
         if (extensions == null)
         {
-            extensions = new string[2] { "fbx", "vrm" };
+            extensions = new string[] { "fbx", "vrm" };
         }
        
         try
@@ -83,16 +83,15 @@ public class MOXIAvatarLoader : IOAssetLoader
     private ExtensionFilter[] GetCustomExtensions(params string[] extensions)
     {
         var extensionFilterList = new List<ExtensionFilter>();
-        var extensionFilterList2 = new List<string>();
+        var acceptedExtensionList = new List<string>();
         for (int i = 0; i < extensions.Length; i++)
         {
-            string text = extensions[i];
-            extensionFilterList.Add(new ExtensionFilter("." + text, text));
-            extensionFilterList2.Add(text);
+            extensionFilterList.Add(new ExtensionFilter("." + extensions[i], extensions[i]));
+            acceptedExtensionList.Add(extensions[i]);
         }
 
         extensionFilterList.Add(new ExtensionFilter("All Files", "*"));
-        extensionFilterList.Insert(0, new ExtensionFilter("Accepted Files", extensionFilterList2.ToArray()));
+        extensionFilterList.Insert(0, new ExtensionFilter("Accepted Files", acceptedExtensionList.ToArray()));
 
         return extensionFilterList.ToArray();
     }

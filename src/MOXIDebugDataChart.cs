@@ -45,8 +45,6 @@ public class MOXIDebugDataChart : MonoBehaviour
     // Start is called before the first frame update
     public void Awake()
     {
-        RectTransform r = GetComponent<RectTransform>();
-
         // maxLinePoint has to be set before Awake, because these arrays are sized once and never
         // grown.
         uiObjects.dataChartX.points = new Vector2[maxLinePoint];
@@ -61,9 +59,8 @@ public class MOXIDebugDataChart : MonoBehaviour
     
     public void OnDataScaleInputEndEdit(string str)
     {
-        // Input that fails to parse leaves dataScale unchanged; the 10 is only a placeholder for
-        // the out parameter.
-        float scale = 10.0f;
+        // Input that fails to parse leaves dataScale unchanged.
+        float scale;
         if(float.TryParse(str, out scale))
         {
             dataScale = scale;
@@ -95,7 +92,7 @@ public class MOXIDebugDataChart : MonoBehaviour
             if (fHoverTimer > 0.1f)
             {
                 Vector3 mousePosition = Input.mousePosition;
-                Vector2 localPos = Vector2.zero;
+                Vector2 localPos;
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(lineRootRect, mousePosition, null, out localPos);
 
                 // The chart runs leftward from x = -1, so frames are counted along the negative x
